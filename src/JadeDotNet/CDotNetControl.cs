@@ -8,8 +8,6 @@ namespace JadeDotNet
 	/// </summary>
 	public class CDotNetControl : CDotNetObject
 	{
-		Control m_hostedWinFormsCtrl = null;
-
         public CDotNetControl(int id) : base(id)
         {
             SetDotNetId(id);
@@ -48,7 +46,7 @@ namespace JadeDotNet
 
 		public Control GetHostedControl()
 		{
-			Control hostedWinFormsCtrl = m_hostedWinFormsCtrl;
+			Control hostedWinFormsCtrl = (Control)GetTarget();
 			return hostedWinFormsCtrl;
 		}
 	}
