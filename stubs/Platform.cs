@@ -158,7 +158,7 @@ public static unsafe class Module1
 		object[] args = new object[count];
 		for (int i = 0; i < count; i++)
 		{
-			args[i] = Get((ShortDskParam*)*(int*)((byte*)pParam + 16 + i * 4));
+			args[i] = Get((ShortDskParam*)*(IntPtr*)((byte*)pParam + 16 + i * sizeof(IntPtr)));
 		}
 		method(id, gui, args);
 		return 0;

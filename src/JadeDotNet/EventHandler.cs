@@ -149,6 +149,43 @@ namespace JadeDotNet
 		}
 
 		/// <summary>
+		/// Called by the emitted method with the event sender in place of this, so it must not use
+		/// this: finds the proxy and its handler for the event and, when that is enabled, jumps to
+		/// the platform's thread to call the handler's platform method and waits until it has run.
+		/// </summary>
+		public unsafe void CommonEventHandler(string eventName, int id, bool isControl, object[] args)
+		{
+			CDotNetObject obj = null;
+			if (isControl)
+			{
+				obj = Global.GetGlobals().g_ControlId2Proxy[id];
+			}
+			else
+			{
+				obj = Global.GetGlobals().g_ObjectId2Proxy[id];
+			}
+			EventHandler eventHandler = obj.m_eventHandlers[eventName];
+			if (!eventHandler.enabled)
+			{
+				return;
+			}
+			EventData eventData = new EventData();
+			eventData.obj = obj;
+			eventData.args = args;
+			eventData.eventHandler = eventHandler;
+			GCHandle gCHandle = GCHandle.Alloc(eventData);
+			try
+			{
+				Module1.jomThreadJump(new JadeGenericCallback(eventHandler.ThreadJump), GCHandle.ToIntPtr(gCHandle).ToPointer());
+				eventData.autoResetEvent.WaitOne();
+			}
+			finally
+			{
+				gCHandle.Free();
+			}
+		}
+
+		/// <summary>
 		/// Packs the event arguments into 32-byte platform parameters and invokes the platform
 		/// handler method. Returns without calling when allocation fails.
 		/// </summary>
@@ -202,10 +239,10 @@ namespace JadeDotNet
 			int num5 = 0;
 			while (num5 < num)
 			{
-				// Slot i lives at ptr + i*32 and its address is written into the list at offset 16
-				// + i*4; e.g. arg 2 sits at ptr+64, its pointer at offset 24.
+				// Slot i lives at ptr + i*32 and its full address is written into the list at offset
+				// 16 + i*sizeof(IntPtr); e.g. arg 2 sits at ptr+64, its pointer at offset 32 on 64 bits.
 				Module1.paramCreateJadeAny((DskParam*)((long)ptr + (long)num5 * 32L), 2);
-				*(int*)((byte*)pParam + 16 + num5 * 4) = (int)ptr + num5 * 32;
+				*(IntPtr*)((byte*)pParam + 16 + num5 * sizeof(IntPtr)) = (IntPtr)((byte*)ptr + num5 * 32);
 				convert.ToDskParam(array[num5], (DskParam*)((long)ptr + (long)num5 * 32L));
 				num5++;
 			}
@@ -225,6 +262,7 @@ namespace JadeDotNet
 		public void Initialize()
 		{
 			this.CreateDynamicEventHandler();
+			this.m_eventSource.m_eventHandlers[this.m_eventName] = this;
 		}
 
 		/// <summary>
