@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using JadeDotNet;
 using Xunit;
@@ -10,15 +11,18 @@ namespace JadeDotNet.Tests
 	public delegate void CountedHandler(object sender, int count, string text, bool flag);
 
 	/// <summary>
-	/// A hosted object that is not a control, with an event of value-type and string parameters.
+	/// A hosted object that is not a control, with an event of value-type and string parameters
+	/// and one with no sender.
 	/// </summary>
 	public class Counter
 	{
 		public event CountedHandler Counted;
+		public event Action<int> Stepped;
 
 		public void Raise(int count, string text, bool flag)
 		{
 			Counted?.Invoke(this, count, text, flag);
+			Stepped?.Invoke(count);
 		}
 	}
 
@@ -74,6 +78,15 @@ namespace JadeDotNet.Tests
 		}
 
 		[Fact]
+		public void AnEventWithoutASenderReachesItsMethod()
+		{
+			Counter counter = new Counter();
+			Bind(new CDotNetObject(-6), counter, "Stepped", "stepped");
+			counter.Raise(6, "six", true);
+			Assert.Equal(new object[] { 6 }, Assert.Single(m_calls).Item3);
+		}
+
+		[Fact]
 		public void ADisabledOrRemovedHandlerDeliversNothing()
 		{
 			Counter counter = new Counter();
@@ -104,6 +117,24 @@ namespace JadeDotNet.Tests
 				Console.SetError(standardError);
 			}
 			Assert.Contains("Jade event method call failed with error " + Module1.NoSuchMethodError, error.ToString());
+		}
+
+		[Fact]
+		public unsafe void AMethodThatThrowsStillReleasesTheWaitingThread()
+		{
+			EventHandler handler = Bind(new CDotNetObject(-7), new Counter(), "Counted", "throws");
+			Module1.platformMethods["throws"] = (id, gui, args) => { throw new InvalidOperationException(); };
+			EventData eventData = new EventData { obj = handler.m_eventSource, args = new object[] { 7 }, eventHandler = handler };
+			GCHandle gcHandle = GCHandle.Alloc(eventData);
+			try
+			{
+				Assert.Throws<InvalidOperationException>(() => handler.ThreadJump(null, GCHandle.ToIntPtr(gcHandle).ToPointer()));
+			}
+			finally
+			{
+				gcHandle.Free();
+			}
+			Assert.True(eventData.autoResetEvent.WaitOne(0));
 		}
 
 		[Fact]

@@ -116,9 +116,6 @@ namespace JadeDotNet
 				iLGenerator.Emit(OpCodes.Stelem_Ref);
 				num++;
 			}
-			// Ldarg_0 pushes the delegate's first parameter, usually the event sender, not an
-			// EventHandler instance.
-			iLGenerator.Emit(OpCodes.Ldarg_0);
 			iLGenerator.Emit(OpCodes.Ldstr, this.m_eventName);
 			if (flag)
 			{
@@ -149,11 +146,11 @@ namespace JadeDotNet
 		}
 
 		/// <summary>
-		/// Called by the emitted method with the event sender in place of this, so it must not use
-		/// this: finds the proxy and its handler for the event and, when that is enabled, jumps to
-		/// the platform's thread to call the handler's platform method and waits until it has run.
+		/// Called by the emitted method: finds the proxy and its handler for the event and, when that
+		/// is enabled, jumps to the platform's thread to call the handler's platform method and waits
+		/// until it has run.
 		/// </summary>
-		public unsafe void CommonEventHandler(string eventName, int id, bool isControl, object[] args)
+		public static unsafe void CommonEventHandler(string eventName, int id, bool isControl, object[] args)
 		{
 			CDotNetObject obj = null;
 			if (isControl)
@@ -236,27 +233,33 @@ namespace JadeDotNet
 					return;
 				}
 			}
-			int num5 = 0;
-			while (num5 < num)
+			try
 			{
-				// Slot i lives at ptr + i*32 and its full address is written into the list at offset
-				// 16 + i*sizeof(IntPtr); e.g. arg 2 sits at ptr+64, its pointer at offset 32 on 64 bits.
-				Module1.paramCreateJadeAny((DskParam*)((long)ptr + (long)num5 * 32L), 2);
-				*(IntPtr*)((byte*)pParam + 16 + num5 * sizeof(IntPtr)) = (IntPtr)((byte*)ptr + num5 * 32);
-				convert.ToDskParam(array[num5], (DskParam*)((long)ptr + (long)num5 * 32L));
-				num5++;
+				int num5 = 0;
+				while (num5 < num)
+				{
+					// Slot i lives at ptr + i*32 and its full address is written into the list at offset
+					// 16 + i*sizeof(IntPtr); e.g. arg 2 sits at ptr+64, its pointer at offset 32 on 64 bits.
+					Module1.paramCreateJadeAny((DskParam*)((long)ptr + (long)num5 * 32L), 2);
+					*(IntPtr*)((byte*)pParam + 16 + num5 * sizeof(IntPtr)) = (IntPtr)((byte*)ptr + num5 * 32);
+					convert.ToDskParam(array[num5], (DskParam*)((long)ptr + (long)num5 * 32L));
+					num5++;
+				}
+				EventHandler eventHandler = eData.eventHandler;
+				string jadeEventMethodName = eventHandler.m_jadeEventMethodName;
+				// Command 24 invokes the named platform method; a nonzero result is only logged, so
+				// the event source never sees the failure.
+				int num6 = eData.obj.CallBack(24, pParam, null, jadeEventMethodName, null);
+				if (num6 != 0)
+				{
+					Global.Log(string.Format("Jade event method call failed with error {0}", num6));
+				}
 			}
-			EventHandler eventHandler = eData.eventHandler;
-			string jadeEventMethodName = eventHandler.m_jadeEventMethodName;
-			// Command 24 invokes the named platform method; a nonzero result is only logged, so
-			// the event source never sees the failure.
-			int num6 = eData.obj.CallBack(24, pParam, null, jadeEventMethodName, null);
-			if (num6 != 0)
+			finally
 			{
-				Global.Log(string.Format("Jade event method call failed with error {0}", num6));
+				Module1.emg((void*)ptr);
+				Module1.delete((void*)pParam);
 			}
-			Module1.emg((void*)ptr);
-			Module1.delete((void*)pParam);
 		}
 
 		public void Initialize()
@@ -340,8 +343,14 @@ namespace JadeDotNet
 			IntPtr intPtr = new IntPtr(pParam);
 			GCHandle gCHandle = GCHandle.FromIntPtr(intPtr);
 			eventData = (EventData)gCHandle.Target;
-			this.CommonEventHandlerPart2(eventData);
-			eventData.autoResetEvent.Set();
+			try
+			{
+				this.CommonEventHandlerPart2(eventData);
+			}
+			finally
+			{
+				eventData.autoResetEvent.Set();
+			}
 			int result = 0;
 			return result;
 		}
