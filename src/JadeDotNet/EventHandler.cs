@@ -67,11 +67,11 @@ namespace JadeDotNet
 		/// </summary>
 		public void CreateDynamicEventHandler()
 		{
-			int num = 0;
+			int index = 0;
 			Type type = null;
 			EventInfo eventInfo = null;
 			Type eventHandlerType = null;
-			Type type2 = null;
+			Type sourceType = null;
 			Type[] array = null;
 			MethodInfo method = null;
 			Type[] types = null;
@@ -80,8 +80,8 @@ namespace JadeDotNet
 			type = this.m_eventSource.GetTarget().GetType();
 			eventInfo = type.GetEvent(m_eventName);
 			eventHandlerType = eventInfo.EventHandlerType;
-			type2 = this.m_eventSource.GetType();
-			bool flag = type2 == typeof(CDotNetControl);
+			sourceType = this.m_eventSource.GetType();
+			bool isControl = sourceType == typeof(CDotNetControl);
 			array = new Type[4];
 			array[0] = typeof(string);
 			array[1] = typeof(int);
@@ -94,30 +94,30 @@ namespace JadeDotNet
 			dynamicMethod = new DynamicMethod("JadeDynamicMethodToCallCommonEventHandler", null, types, typeof(EventHandler));
 			iLGenerator = dynamicMethod.GetILGenerator();
 			iLGenerator.DeclareLocal(typeof(object[]));
-			int num2 = types.Length;
-			iLGenerator.Emit(OpCodes.Ldc_I4, num2);
+			int parameterCount = types.Length;
+			iLGenerator.Emit(OpCodes.Ldc_I4, parameterCount);
 			iLGenerator.Emit(OpCodes.Newarr, typeof(object));
 			iLGenerator.Emit(OpCodes.Stloc_0);
-			num = 0;
-			while (num < num2)
+			index = 0;
+			while (index < parameterCount)
 			{
 				// Ldarg_S takes a one-byte index, so ConvertToByte throws for delegates with more
 				// than 255 parameters.
-				byte b = System.Convert.ToByte(num);
+				byte argIndex = System.Convert.ToByte(index);
 				iLGenerator.Emit(OpCodes.Ldloc_0);
-				iLGenerator.Emit(OpCodes.Ldc_I4, num);
-				iLGenerator.Emit(OpCodes.Ldarg_S, b);
+				iLGenerator.Emit(OpCodes.Ldc_I4, index);
+				iLGenerator.Emit(OpCodes.Ldarg_S, argIndex);
 				// Value-type arguments must be boxed before Stelem_Ref stores them into the object
 				// array.
-				if (types[num].IsValueType)
+				if (types[index].IsValueType)
 				{
-					iLGenerator.Emit(OpCodes.Box, types[num]);
+					iLGenerator.Emit(OpCodes.Box, types[index]);
 				}
 				iLGenerator.Emit(OpCodes.Stelem_Ref);
-				num++;
+				index++;
 			}
 			iLGenerator.Emit(OpCodes.Ldstr, this.m_eventName);
-			if (flag)
+			if (isControl)
 			{
 				iLGenerator.Emit(OpCodes.Ldc_I4, this.m_eventSource.GetDotNetId());
 			}
@@ -128,7 +128,7 @@ namespace JadeDotNet
 			OpCode p;
 			// The pushed bool tells the common handler whether the source is a control proxy,
 			// which decides how the callback is routed.
-			if (flag)
+			if (isControl)
 			{
 				p = OpCodes.Ldc_I4_1;
 			}
@@ -194,24 +194,24 @@ namespace JadeDotNet
             Convert convert = new Convert(createJomInstance);
 			ptr = null;
 			pParam = null;
-			object[] array = eData.args;
-			int num = array.Length;
-			if (num != 0)
+			object[] args = eData.args;
+			int argCount = args.Length;
+			if (argCount != 0)
 			{
-				int num2 = 32;
-				uint num3 = (uint)num;
-				uint num4;
+				int paramSize = 32;
+				uint unsignedCount = (uint)argCount;
+				uint byteCount;
 				// Guards the multiply: 134217727 * 32 still fits in a uint; a larger count
 				// requests 0xFFFFFFFF bytes so that allocation fails instead of wrapping.
-				if (num3 <= 134217727u)
+				if (unsignedCount <= 134217727u)
 				{
-					num4 = num3 * (uint)num2;
+					byteCount = unsignedCount * (uint)paramSize;
 				}
 				else
 				{
-					num4 = 4294967295u;
+					byteCount = 4294967295u;
 				}
-				ptr = (ShortDskParam*)Module1.emf(num4);
+				ptr = (ShortDskParam*)Module1.emf(byteCount);
 				if (ptr != null)
 				{
 					pParam = (DskParam*)Module1.@new(528u);
@@ -225,7 +225,7 @@ namespace JadeDotNet
 						*(short*)pParam = 30;
 						*(sbyte*)((byte*)pParam + 2) = 0;
 						*(sbyte*)((byte*)pParam + 3) = 0;
-						*(short*)((byte*)pParam + 8) = (short)num;
+						*(short*)((byte*)pParam + 8) = (short)argCount;
 					}
 				}
 				else
@@ -235,24 +235,24 @@ namespace JadeDotNet
 			}
 			try
 			{
-				int num5 = 0;
-				while (num5 < num)
+				int index = 0;
+				while (index < argCount)
 				{
 					// Slot i lives at ptr + i*32 and its full address is written into the list at offset
 					// 16 + i*sizeof(IntPtr); e.g. arg 2 sits at ptr+64, its pointer at offset 32 on 64 bits.
-					Module1.paramCreateJadeAny((DskParam*)((long)ptr + (long)num5 * 32L), 2);
-					*(IntPtr*)((byte*)pParam + 16 + num5 * sizeof(IntPtr)) = (IntPtr)((byte*)ptr + num5 * 32);
-					convert.ToDskParam(array[num5], (DskParam*)((long)ptr + (long)num5 * 32L));
-					num5++;
+					Module1.paramCreateJadeAny((DskParam*)((long)ptr + (long)index * 32L), 2);
+					*(IntPtr*)((byte*)pParam + 16 + index * sizeof(IntPtr)) = (IntPtr)((byte*)ptr + index * 32);
+					convert.ToDskParam(args[index], (DskParam*)((long)ptr + (long)index * 32L));
+					index++;
 				}
 				EventHandler eventHandler = eData.eventHandler;
 				string jadeEventMethodName = eventHandler.m_jadeEventMethodName;
 				// Command 24 invokes the named platform method; a nonzero result is only logged, so
 				// the event source never sees the failure.
-				int num6 = eData.obj.CallBack(24, pParam, null, jadeEventMethodName, null);
-				if (num6 != 0)
+				int error = eData.obj.CallBack(24, pParam, null, jadeEventMethodName, null);
+				if (error != 0)
 				{
-					Global.Log(string.Format("Jade event method call failed with error {0}", num6));
+					Global.Log(string.Format("Jade event method call failed with error {0}", error));
 				}
 			}
 			finally
@@ -337,7 +337,7 @@ namespace JadeDotNet
 		/// Runs on the thread the platform calls back on; pParam is a GCHandle to the EventData,
 		/// and setting autoResetEvent releases the thread waiting for the event to finish.
 		/// </summary>
-		public unsafe int ThreadJump(DskHandle* __unnamed000, void* pParam)
+		public unsafe int ThreadJump(DskHandle* pHandle, void* pParam)
 		{
 			EventData eventData = null;
 			IntPtr intPtr = new IntPtr(pParam);

@@ -4,5 +4,5 @@ namespace JadeDotNet
 	/// Native-callable callback shape, matching EventHandler.ThreadJump: a handle plus an opaque
 	/// data pointer, returning a status code.
 	/// </summary>
-	internal unsafe delegate int JadeGenericCallback(DskHandle* __unnamed000, void* pParam);
+	internal unsafe delegate int JadeGenericCallback(DskHandle* pHandle, void* pParam);
 }
