@@ -70,12 +70,12 @@ public static unsafe class Module1
 	/// </summary>
 	public static Dictionary<string, Action<int, bool, object[]>> platformMethods = new Dictionary<string, Action<int, bool, object[]>>();
 
-	public static void* emf(uint size)
+	public static void* newArray(uint size)
 	{
 		return @new(size);
 	}
 
-	public static void emg(void* p)
+	public static void deleteArray(void* p)
 	{
 		delete(p);
 	}

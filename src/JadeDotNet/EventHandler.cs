@@ -211,13 +211,13 @@ namespace JadeDotNet
 				{
 					byteCount = 4294967295u;
 				}
-				ptr = (ShortDskParam*)Module1.emf(byteCount);
+				ptr = (ShortDskParam*)Module1.newArray(byteCount);
 				if (ptr != null)
 				{
 					pParam = (DskParam*)Module1.@new(528u);
 					if (pParam == null)
 					{
-						Module1.emg((void*)ptr);
+						Module1.deleteArray((void*)ptr);
 						return;
 					}
 					else
@@ -257,7 +257,7 @@ namespace JadeDotNet
 			}
 			finally
 			{
-				Module1.emg((void*)ptr);
+				Module1.deleteArray((void*)ptr);
 				Module1.delete((void*)pParam);
 			}
 		}
