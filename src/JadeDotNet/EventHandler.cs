@@ -198,7 +198,7 @@ namespace JadeDotNet
 			int argCount = args.Length;
 			if (argCount != 0)
 			{
-				int paramSize = 32;
+				int paramSize = sizeof(ShortDskParam);
 				uint unsignedCount = (uint)argCount;
 				uint byteCount;
 				// Guards the multiply: 134217727 * 32 still fits in a uint; a larger count
@@ -217,7 +217,7 @@ namespace JadeDotNet
 					pParam = (DskParam*)Module1.@new(528u);
 					if (pParam == null)
 					{
-						Module1.deleteArray((void*)ptr);
+						Module1.deleteArray(ptr);
 						return;
 					}
 					else
@@ -240,16 +240,16 @@ namespace JadeDotNet
 				{
 					// Slot i lives at ptr + i*32 and its full address is written into the list at offset
 					// 16 + i*sizeof(IntPtr); e.g. arg 2 sits at ptr+64, its pointer at offset 32 on 64 bits.
-					Module1.paramCreateJadeAny((DskParam*)((long)ptr + (long)index * 32L), 2);
-					*(IntPtr*)((byte*)pParam + 16 + index * sizeof(IntPtr)) = (IntPtr)((byte*)ptr + index * 32);
-					convert.ToDskParam(args[index], (DskParam*)((long)ptr + (long)index * 32L));
+					Module1.paramCreateJadeAny((DskParam*)(ptr + index), 2);
+					*(IntPtr*)((byte*)pParam + 16 + index * sizeof(IntPtr)) = (IntPtr)(ptr + index);
+					convert.ToDskParam(args[index], (DskParam*)(ptr + index));
 					index++;
 				}
 				EventHandler eventHandler = eData.eventHandler;
 				string jadeEventMethodName = eventHandler.m_jadeEventMethodName;
 				// Command 24 invokes the named platform method; a nonzero result is only logged, so
 				// the event source never sees the failure.
-				int error = eData.obj.CallBack(24, pParam, null, jadeEventMethodName, null);
+				int error = eData.obj.CallBack(Module1.InvokeMethodCommand, pParam, null, jadeEventMethodName, null);
 				if (error != 0)
 				{
 					Global.Log(string.Format("Jade event method call failed with error {0}", error));
@@ -257,7 +257,7 @@ namespace JadeDotNet
 			}
 			finally
 			{
-				Module1.deleteArray((void*)ptr);
+				Module1.deleteArray(ptr);
 				Module1.delete((void*)pParam);
 			}
 		}
