@@ -258,7 +258,7 @@ namespace JadeDotNet
 			finally
 			{
 				Module1.deleteArray(ptr);
-				Module1.delete((void*)pParam);
+				Module1.delete(pParam);
 			}
 		}
 
